@@ -161,6 +161,7 @@ namespace Lantavel.EpicSnapr
             chkStartup.IsChecked = Settings.Default.StartOnStartup;
             chkSound.IsChecked = Settings.Default.PlaySoundOnUpload;
             cbImageType.SelectedItem = Settings.Default.ImageType;
+            txtHotkeyM.Text = Settings.Default.HotkeyM;
             txtHotkey.Text = Settings.Default.HotkeyC;
             txtUsername.Text = Settings.Default.Username;
             txtPassword.Password = Settings.Default.Password;
