@@ -1,9 +1,12 @@
 namespace Lantavel.EpicSnapr.Properties
 {
+    using System;
     using System.CodeDom.Compiler;
     using System.Collections.Specialized;
     using System.Configuration;
     using System.Diagnostics;
+    using System.Security.Cryptography;
+    using System.Text;
 
     [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0")]
     internal sealed partial class Settings : ApplicationSettingsBase
@@ -77,11 +80,11 @@ namespace Lantavel.EpicSnapr.Properties
         {
             get
             {
-                return ((string)(this["Password"]));
+                return Unprotect((string)(this["Password"]));
             }
             set
             {
-                this["Password"] = value;
+                this["Password"] = Protect(value);
             }
         }
 
@@ -145,6 +148,37 @@ namespace Lantavel.EpicSnapr.Properties
             set
             {
                 this["StartOnStartup"] = value;
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Encrypts the password for the current Windows user, so the settings file never holds
+        /// it as plain text.
+        /// </summary>
+        private static string Protect(string password)
+        {
+            return Convert.ToBase64String(
+                ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Decrypts the stored password. The empty default, and a password saved before it was
+        /// encrypted, are no protected data and are read as they stand.
+        /// </summary>
+        private static string Unprotect(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(
+                    ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return stored;
             }
         }
 

@@ -42,6 +42,8 @@ namespace Lantavel.EpicSnapr.Tests
             new ImageHostServer(port, new Dictionary<string, string> { { "alice", "p&ss w=rd" } });
 
             Assert.True(LoginThroughProxy(port, "alice", "p&ss w=rd"));
+            // What the settings file is written from is the encrypted password, never the plain one.
+            Assert.DoesNotContain("p&ss", (string)Settings.Default["Password"]);
             Assert.False(LoginThroughProxy(port, "alice", "p&ss"));
         }
 
