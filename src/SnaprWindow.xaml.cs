@@ -47,14 +47,17 @@ namespace Lantavel.EpicSnapr
 
 		private void Grid_MouseUp(object sender, MouseButtonEventArgs e)
 		{
-			// size and position of the selected region
-			var x = (int)Math.Round(selectionBox.ActualWidth) + 1;
-			var y = (int)Math.Round(selectionBox.ActualHeight) + 1;
+			// size and position of the selected region, turned from grid units into screen pixels,
+			// which takes in the display scaling and where the window stands on the screen
+			var topLeft = mainGrid.PointToScreen(new System.Windows.Point(Canvas.GetLeft(selectionBox), Canvas.GetTop(selectionBox)));
+			var bottomRight = mainGrid.PointToScreen(new System.Windows.Point(Canvas.GetLeft(selectionBox) + selectionBox.ActualWidth, Canvas.GetTop(selectionBox) + selectionBox.ActualHeight));
+			var x = (int)Math.Round(bottomRight.X - topLeft.X) + 1;
+			var y = (int)Math.Round(bottomRight.Y - topLeft.Y) + 1;
 			
 			// Position is read before the box is reset to 0,0 below; swapping the order would
 			// always capture from the top-left corner.
-			var mouseUpPos = (int)Math.Round(Canvas.GetLeft(selectionBox));
-			var mouseYpos  = (int)Math.Round(Canvas.GetTop(selectionBox)); 
+			var mouseUpPos = (int)Math.Round(topLeft.X);
+			var mouseYpos  = (int)Math.Round(topLeft.Y); 
 			
 			mouseDown = false;
 			mainGrid.ReleaseMouseCapture();
