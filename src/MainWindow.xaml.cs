@@ -297,7 +297,8 @@ namespace Lantavel.EpicSnapr
             SaveSettings();
             Hide();
 
-            // Update hotkey
+            // Update hotkey; the old one is released first, so the same key can be registered again
+            _hotkey.Dispose();
             var keyConvert = new KeysConverter();
             _hotkey = new GlobalHotkey((Keys) keyConvert.ConvertFromString(Settings.Default.HotkeyC), true, false, false, false);
             _hotkey.HotkeyPressed += _hotkey_HotkeyPressed;

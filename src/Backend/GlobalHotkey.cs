@@ -10,7 +10,7 @@ namespace Lantavel.EpicSnapr.Backend
     /// Registers one system-wide key combination on the shared EventDispatchingNativeWindow and
     /// raises HotkeyPressed when Windows posts WM_HOTKEY for it.
     /// </summary>
-    public class GlobalHotkey
+    public class GlobalHotkey : IDisposable
     {
         //Modifiers:
         private const int ModAlt = 0x0001; //ALT
@@ -79,6 +79,17 @@ namespace Lantavel.EpicSnapr.Backend
         {
             Disable();
             EventDispatchingNativeWindow.Instance.EventHandler -= NwEventHandler;
+        }
+
+        /// <summary>
+        /// Unregisters the hotkey and leaves the shared window at once. The window's handler list
+        /// keeps every instance alive, so the finalizer only runs once this has been called.
+        /// </summary>
+        public void Dispose()
+        {
+            Disable();
+            EventDispatchingNativeWindow.Instance.EventHandler -= NwEventHandler;
+            GC.SuppressFinalize(this);
         }
 
         private void Enable()
