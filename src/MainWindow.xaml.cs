@@ -59,6 +59,7 @@ namespace Lantavel.EpicSnapr
             if (processes.Length > 1)
             {
                 Close();
+                return;
             }
 
             InitializeComponent();
