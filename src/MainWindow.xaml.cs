@@ -198,6 +198,7 @@ namespace Lantavel.EpicSnapr
                 // Passing false means a missing value throws no exception.
                 startupKey.DeleteValue(Properties.Resources.STR_REG_STARTUP, false);
             }
+            startupKey.Close();
 
             Settings.Default.Save();
         }

@@ -174,6 +174,9 @@ namespace Lantavel.EpicSnapr.Backend
                                     {
                                         Settings.Default.History.RemoveAt(Settings.Default.History.Count - 1);
                                     }
+                                    // Saved at once, so a later Cancel in Options, which reloads
+                                    // the saved settings, keeps this link.
+                                    Settings.Default.Save();
 
                                     (w.Owner as MainWindow).SyncHistoryMenu();
                                 }));
