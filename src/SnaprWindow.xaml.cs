@@ -51,13 +51,13 @@ namespace Lantavel.EpicSnapr
 			// which takes in the display scaling and where the window stands on the screen
 			var topLeft = mainGrid.PointToScreen(new System.Windows.Point(Canvas.GetLeft(selectionBox), Canvas.GetTop(selectionBox)));
 			var bottomRight = mainGrid.PointToScreen(new System.Windows.Point(Canvas.GetLeft(selectionBox) + selectionBox.ActualWidth, Canvas.GetTop(selectionBox) + selectionBox.ActualHeight));
-			var x = (int)Math.Round(bottomRight.X - topLeft.X) + 1;
-			var y = (int)Math.Round(bottomRight.Y - topLeft.Y) + 1;
+			var width = (int)Math.Round(bottomRight.X - topLeft.X) + 1;
+			var height = (int)Math.Round(bottomRight.Y - topLeft.Y) + 1;
 			
 			// Position is read before the box is reset to 0,0 below; swapping the order would
 			// always capture from the top-left corner.
-			var mouseUpPos = (int)Math.Round(topLeft.X);
-			var mouseYpos  = (int)Math.Round(topLeft.Y); 
+			var left = (int)Math.Round(topLeft.X);
+			var top = (int)Math.Round(topLeft.Y);
 			
 			mouseDown = false;
 			mainGrid.ReleaseMouseCapture();
@@ -67,8 +67,6 @@ namespace Lantavel.EpicSnapr
 			selectionBox.Width = 0;
 			selectionBox.Height = 0;
 			
-			var mouseUpPos1 = e.GetPosition(mainGrid);
-
 			Canvas.SetTop(selectionBox, 0);
 			Canvas.SetLeft(selectionBox, 0);
 			
@@ -83,14 +81,14 @@ namespace Lantavel.EpicSnapr
 				string imageType = Properties.Settings.Default.ImageType.ToLower();
 				var temporaryFile = Path.GetTempFileName();
 				
-				using (var image = new Bitmap(x, y))
+				using (var image = new Bitmap(width, height))
 				{
 					using (var graphics = Graphics.FromImage(image))
 					{
 						// The stream must close before the upload so the file is fully written.
 						using (var stream = new FileStream(temporaryFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read))
 						{
-							graphics.CopyFromScreen(mouseUpPos, mouseYpos, 0, 0, new System.Drawing.Size(x, y));
+							graphics.CopyFromScreen(left, top, 0, 0, new System.Drawing.Size(width, height));
 
 							if (Properties.Settings.Default.ImageType == "PNG")
 								image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
