@@ -39,7 +39,7 @@ namespace Lantavel.EpicSnapr.Backend
             IntPtr hWnd,
             int id,
             int fsModifiers,
-            int vlc);
+            int vk);
 
         [DllImport("user32.dll", SetLastError = true)]
         private static extern bool UnregisterHotKey(IntPtr hWnd, int id);
