@@ -115,9 +115,6 @@ namespace Lantavel.EpicSnapr.Backend
                     byte[] filedata = File.ReadAllBytes(file);
                     byte[] formdataB = _encoding.GetBytes(Resources.STR_UPLOAD_FORMAT_B);
 
-                    // construct HTTP POST request parameters
-                    Stream requestStream = null;
-
                     // get HTTP request instance
                     var request = (HttpWebRequest) WebRequest.Create(Resources.STR_UPLOAD);
                     request.CookieContainer = this._sessionCookies;
@@ -129,7 +126,7 @@ namespace Lantavel.EpicSnapr.Backend
                     request.ContentLength = formdataA.Length + filedata.Length + formdataB.Length;
 
                     // write HTTP POST data
-                    requestStream = request.GetRequestStream();
+                    var requestStream = request.GetRequestStream();
                     requestStream.Write(formdataA, 0, formdataA.Length);
                     requestStream.Write(filedata, 0, filedata.Length);
                     requestStream.Write(formdataB, 0, formdataB.Length);
@@ -141,15 +138,13 @@ namespace Lantavel.EpicSnapr.Backend
                     {
                         var result = rs.ReadToEnd();
 
-                        string url = string.Empty;
-
                         var doc = new HtmlAgilityPack.HtmlDocument();
                         doc.LoadHtml(result);
 
                         // The link is read from the input whose tabindex is 5. If no such node
                         // exists, SelectSingleNode returns null and the call throws into the catch
                         // below.
-                        url = HttpUtility.HtmlDecode(doc.DocumentNode.SelectSingleNode("//input[@tabindex='5']").GetAttributeValue("value", ""));
+                        var url = HttpUtility.HtmlDecode(doc.DocumentNode.SelectSingleNode("//input[@tabindex='5']").GetAttributeValue("value", ""));
 
                         w.Dispatcher.Invoke(
                             DispatcherPriority.Normal,
