@@ -125,8 +125,7 @@ namespace Lantavel.EpicSnapr
 
             // Deferred query; it is run by ToArray below, after the old items are cleared.
             var uploads = (from string url in Settings.Default.History
-                           let item = new MenuItem(url, historyMenuClick)
-                           select item);
+                           select new MenuItem(url, historyMenuClick));
 
             historyMenu.Enabled = true;
             historyMenu.MenuItems.Clear();
