@@ -10,7 +10,7 @@ using Xunit;
 namespace Lantavel.EpicSnapr.Tests
 {
     /// <summary>
-    /// The login job through EpicImageHost, with the stand-in image host behind the proxy setting.
+    /// Logging in through EpicImageHost, with the stand-in image host behind the proxy setting.
     /// </summary>
     public class LoginTests
     {
