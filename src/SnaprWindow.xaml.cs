@@ -49,8 +49,9 @@ namespace Lantavel.EpicSnapr
 		{
 			// size and position of the selected region, turned from grid units into screen pixels,
 			// which takes in the display scaling and where the window stands on the screen
-			var topLeft = mainGrid.PointToScreen(new System.Windows.Point(Canvas.GetLeft(selectionBox), Canvas.GetTop(selectionBox)));
-			var bottomRight = mainGrid.PointToScreen(new System.Windows.Point(Canvas.GetLeft(selectionBox) + selectionBox.ActualWidth, Canvas.GetTop(selectionBox) + selectionBox.ActualHeight));
+			var box = new Rect(Canvas.GetLeft(selectionBox), Canvas.GetTop(selectionBox), selectionBox.ActualWidth, selectionBox.ActualHeight);
+			var topLeft = mainGrid.PointToScreen(box.TopLeft);
+			var bottomRight = mainGrid.PointToScreen(box.BottomRight);
 			var width = (int)Math.Round(bottomRight.X - topLeft.X) + 1;
 			var height = (int)Math.Round(bottomRight.Y - topLeft.Y) + 1;
 			
