@@ -83,7 +83,8 @@ namespace Lantavel.EpicSnapr.Backend
 
         /// <summary>
         /// Unregisters the hotkey and leaves the shared window at once. The window's handler list
-        /// keeps every instance alive, so the finalizer only runs once this has been called.
+        /// keeps every instance alive, so without this the finalizer never runs and the hotkey
+        /// stays registered.
         /// </summary>
         public void Dispose()
         {
